@@ -62,12 +62,13 @@ public sealed class Game
         _world.AddComponent<ZoneSystem>();
         _world.AddComponent<Chat>();
         _map = _world.AddComponent<Minimap>();
-        foreach ((Vector3 pos, string name) in _worldPins.TryGetValue(id, out var pins) ? pins : new List<(Vector3, string)>())
-            _map.AddPin(pos, name, true);
+        if (_worldPins.TryGetValue(id, out var pins))
+            foreach ((Vector3 pos, string name) in pins)
+                _map.AddPin(pos, name, true);
 
-        GameObject healthText = Child("HealthText");
-        healthText.AddComponent<TextMeshProUGUI>().font = new TMP_FontAsset();
-        _world.AddComponent<Hud>().m_healthText = healthText.GetComponent<TextMeshProUGUI>();
+        TextMeshProUGUI healthText = Child("HealthText").AddComponent<TextMeshProUGUI>();
+        healthText.font = new TMP_FontAsset();
+        _world.AddComponent<Hud>().m_healthText = healthText;
 
         _player = Child("Player").AddComponent<Player>();
         _player.m_customData = _customData;

@@ -42,34 +42,31 @@ public class Hud : MonoBehaviour
     public bool IsVisible() => m_visible;
 }
 
-public class InventoryGui
+// A panel whose shown state the host sets; each panel type keeps its own.
+public class Panel<T>
 {
     public static bool m_visible;
     public static bool IsVisible() => m_visible;
 }
 
-public class Menu
+public class InventoryGui : Panel<InventoryGui>
 {
-    public static bool m_visible;
-    public static bool IsVisible() => m_visible;
 }
 
-public class StoreGui
+public class Menu : Panel<Menu>
 {
-    public static bool m_visible;
-    public static bool IsVisible() => m_visible;
 }
 
-public class TextInput
+public class StoreGui : Panel<StoreGui>
 {
-    public static bool m_visible;
-    public static bool IsVisible() => m_visible;
 }
 
-public class Console
+public class TextInput : Panel<TextInput>
 {
-    public static bool m_visible;
-    public static bool IsVisible() => m_visible;
+}
+
+public class Console : Panel<Console>
+{
 }
 
 public class Chat : MonoBehaviour

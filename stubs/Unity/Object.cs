@@ -96,8 +96,6 @@ namespace UnityEngine
             return component;
         }
 
-        public T GetComponent<T>() => Components.OfType<T>().FirstOrDefault();
-
         private void Attach(Component component)
         {
             component.gameObject = this;
