@@ -103,13 +103,13 @@ internal class GpsHud : MonoBehaviour
             for (int x = 0; x < size; x++)
             {
                 // The triangle narrows from its base at the bottom row to the tip at the top row.
-                float fromTop = (y + 0.5f) / size;
-                float half = (1f - fromTop) * 0.5f;
+                float fromBottom = (y + 0.5f) / size;
+                float half = (1f - fromBottom) * 0.5f;
                 float dist = Mathf.Abs((x + 0.5f) / size - 0.5f);
 
                 // ~1.5px antialiasing on both the slanted sides and the bottom.
                 float alpha = Mathf.Clamp01((half - dist) * size * 0.75f)
-                              * Mathf.Clamp01((fromTop - 0.08f) * size * 0.5f);
+                              * Mathf.Clamp01((fromBottom - 0.08f) * size * 0.5f);
 
                 pixels[y * size + x] = new Color32(255, 255, 255, (byte)(alpha * 255f));
             }
