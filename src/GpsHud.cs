@@ -174,9 +174,7 @@ internal class GpsHud : MonoBehaviour
     // level). Where no terrain height is available, the camera's height is used instead.
     private float TargetHeight(Minimap.PinData pin, Camera camera)
     {
-        float terrainY;
-
-        terrainY = Heightmap.GetHeight(pin.m_pos, out float groundY)
+        float targetY = Heightmap.GetHeight(pin.m_pos, out float groundY)
             ? Mathf.Max(groundY, ZoneSystem.instance != null ? ZoneSystem.instance.m_waterLevel : 30f) +
               ModConfig.HeightAboveGround.Value
             : camera.transform.position.y;
@@ -187,10 +185,10 @@ internal class GpsHud : MonoBehaviour
         {
             // A new target starts exactly where it belongs, not gliding up from the last one.
             _smoothedPin = pin;
-            _smoothedY = terrainY;
+            _smoothedY = targetY;
         }
         else
-            _smoothedY = Mathf.Lerp(_smoothedY, terrainY, 1f - Mathf.Exp(-4f * Time.unscaledDeltaTime));
+            _smoothedY = Mathf.Lerp(_smoothedY, targetY, 1f - Mathf.Exp(-4f * Time.unscaledDeltaTime));
 
         return _smoothedY;
     }
