@@ -7,7 +7,7 @@ namespace PinGPS
     internal static class ModConfig
     {
         internal static ConfigEntry<KeyCode> SelectModifier;
-        internal static ConfigEntry<KeyboardShortcut> ClearKey;
+        internal static ConfigEntry<KeyboardShortcut> TurnOffKey;
 
         internal static ConfigEntry<float> IconSize;
         internal static ConfigEntry<bool> ShowName;
@@ -34,7 +34,7 @@ namespace PinGPS
                 "Hold this key and left-click a pin on the large map to make it the GPS destination. Do it again on the same pin to turn the GPS off.");
 
             // KeyboardShortcut.Empty never reports IsDown, so by default no key turns the GPS off.
-            ClearKey = cfg.Bind(
+            TurnOffKey = cfg.Bind(
                 "1 - Controls", "TurnOffKey", KeyboardShortcut.Empty,
                 "Optional key that turns the GPS off without opening the map (e.g. \"G\" or \"LeftAlt + G\"). Empty = none.");
 

@@ -75,7 +75,7 @@ namespace PinGPS
 
             // The key is ignored while any text field has focus, so typing its letter in chat or a
             // pin name does not turn the GPS off.
-            if (GpsTarget.Pin != null && ModConfig.ClearKey.Value.IsDown() && !IsTyping())
+            if (GpsTarget.Pin != null && ModConfig.TurnOffKey.Value.IsDown() && !IsTyping())
                 GpsTarget.TurnOff();
 
             if (!_configChanged) return;
